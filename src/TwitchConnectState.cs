@@ -1,0 +1,6 @@
+public enum TwitchConnectState
+{
+    DISCONNECTED,
+    CONNECTING,
+    CONNECTED
+}
