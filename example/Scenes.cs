@@ -81,7 +81,7 @@ public static class Scenes
         twitch.hackListings.Add(new HackListing { name = "Shuffle", textForDescription = "Shuffle the hacks", textOutputOnFired = "shuffled the hacks", effect = EffectType.SHUFFLE_HACKS, inputType = MessageInputType.ON_SPECIFIC_MESSAGE, inputRequiredText = "shuffle", allowedInEffectShuffler = false });
         twitch.hackListings.Add(new HackListing
         {
-            name = "Palette", textForDescription = "Change the palette", textOutputOnFired = "changed the palette", messageOnFired = "P", inputType = MessageInputType.NONE, toggleableEffectDefaultText = "(default palette)",
+            name = "Palette", textForDescription = "Change the palette", textOutputOnFired = "changed the palette", messageOnFired = "P", inputType = MessageInputType.NONE, allowedInEffectShuffler = false, toggleableEffectDefaultText = "(default palette)",
             togglableEffectListings = { new TogglableEffectListing { effectName = "Day", messageOnSelect = "0L" }, new TogglableEffectListing { effectName = "Night", messageOnSelect = "1L" } },
         });
     }

@@ -82,13 +82,14 @@ public static class MathExtra
     }
 
     /// <summary>
-    /// Every word made only of hex digits, shortest first, and in text order among equal lengths.
+    /// Every run of hex digits, in any case and also inside words, shortest first, and in text
+    /// order among equal lengths.
     /// Values keep their low 28 bits, so the low 16 bits of a long token are exact.
     /// </summary>
     public static List<StringNumberPair> GetHexIntegersInString(string source)
     {
         List<StringNumberPair> pairs = new List<StringNumberPair>();
-        foreach (Match match in Regex.Matches(source, "\\b[0-9A-Fa-f]+\\b"))
+        foreach (Match match in Regex.Matches(source, "[0-9A-Fa-f]+"))
         {
             int value = 0;
             foreach (char c in match.Value)
