@@ -136,7 +136,7 @@ public class StateTracker : AGABehaviour
 			// normal rotation.
 			if (file.Name.Split(new string[] {"."}, StringSplitOptions.None)[0].ToLower() == "victory")
 			{
-				endingClip = listing;
+				rootListing.endingClip = listing;
 			}
 			else
 			{
