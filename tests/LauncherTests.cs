@@ -75,4 +75,18 @@ public class LauncherTests : SceneTest
         PhotonNetwork.Disconnect();
         Frames();
     }
+
+    [Fact]
+    public void FullServerDisconnectsWithItsCauseShownAndConnectIsOfferedAgain()
+    {
+        var relay = new RelayServer(maxClients: 0);
+        PhotonNetwork.ServerAddress = "127.0.0.1:" + relay.Start(0);
+        PlayerPrefs.SetString("playerName", "alice");
+        Scenes.Build("PhotonLauncher");
+        Frames(2);
+        Click("Connect");
+        FramesUntil(() => Shows("Connection failed: Too many other players on the cloud service"));
+        Assert.True(Shows("Connect"));
+        relay.Stop();
+    }
 }

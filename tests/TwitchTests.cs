@@ -128,4 +128,32 @@ public class TwitchTests : SceneTest
         Assert.Equal(MessageInputType.NONE, ringDrain.inputType);
         Assert.Equal(MessageInputType.ON_RING, twitch.hackListings.Single(h => h.name == "Palette").inputType);
     }
+
+    [Fact]
+    public void OperatorControlsChangeTheHacksAndAreSaved()
+    {
+        TwitchWrangler twitch = Twitch();
+        Frames();
+        int palette = Element("Palette").index;
+        GUI.Answer(palette + 3, true);
+        Frames();
+        Assert.Equal((int)MessageInputType.ON_ANY_INPUT, PlayerPrefs.GetInt("Palette.inputType"));
+        Assert.Contains("Change the palette when you send a chat message", twitch.activeEffects);
+
+        GUI.Answer(Element("(default palette)").index - 1, true);
+        Frames();
+        Assert.Contains("1L!", Received());
+        Assert.True(Shows("Night"));
+
+        GUI.Answer(GUI.elements.Single(e => e.kind == "HorizontalSlider").index, 0.5f);
+        Frames(2);
+        Assert.True(Shows("6 seconds"));
+        twitch.ParseMessage("viewer", "hello");
+        Assert.Contains("@6K!", Received());
+
+        Engine.Reset();
+        twitch = Twitch();
+        Assert.Equal(MessageInputType.ON_ANY_INPUT, twitch.hackListings.Single(h => h.name == "Palette").inputType);
+        Assert.Equal(0.5f, twitch.hackListings.Single(h => h.name == "Screen shake").difficultySliderValue);
+    }
 }

@@ -276,6 +276,7 @@ namespace Photon.Pun
                         break;
                     case "closed":
                         if (socket == null || (int)ev["generation"] != generation) break;
+                        socket.Close();
                         socket = null;
                         writer = null;
                         IsConnected = InLobby = false;
