@@ -122,7 +122,7 @@ namespace UnityEngine
         public static void LogWarningFormat(string format, params object[] args) => Console.Error.WriteLine(string.Format(format, args));
     }
 
-    /// <summary>Kept in a JSON file, by default PlayerPrefs.json in the working folder.</summary>
+    /// <summary>Kept in a JSON file, by default PlayerPrefs.json in the working folder, written on each change.</summary>
     public static class PlayerPrefs
     {
         public static string path = Environment.GetEnvironmentVariable("PLAYERPREFS_FILE") ?? "PlayerPrefs.json";
@@ -143,7 +143,12 @@ namespace UnityEngine
         }
 
         static string Get(string key) => Values.TryGetValue(key, out string v) ? v : null;
-        static void Set(string key, string value) { Values[key] = value; Save(); }
+        static void Set(string key, string value)
+        {
+            if (Get(key) == value) return;
+            Values[key] = value;
+            Save();
+        }
 
         public static string GetString(string key, string defaultValue = "") => Get(key) ?? defaultValue;
         public static int GetInt(string key, int defaultValue = 0) => int.TryParse(Get(key), out int v) ? v : defaultValue;
