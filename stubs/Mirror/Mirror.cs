@@ -10,32 +10,15 @@ namespace Mirror
     [AttributeUsage(AttributeTargets.Method)]
     public sealed class CommandAttribute : Attribute { }
 
-    public class SyncList<T> : IList<T>, IList
+    public class SyncList<T> : IEnumerable<T>
     {
         readonly List<T> items = new List<T>();
         public int Count => items.Count;
-        public T this[int index] { get => items[index]; set => items[index] = value; }
+        public T this[int index] => items[index];
         public void Add(T item) => items.Add(item);
         public void RemoveAt(int index) => items.RemoveAt(index);
-        public void Clear() => items.Clear();
-        public bool Contains(T item) => items.Contains(item);
-        public int IndexOf(T item) => items.IndexOf(item);
-        public void Insert(int index, T item) => items.Insert(index, item);
-        public bool Remove(T item) => items.Remove(item);
-        public void CopyTo(T[] array, int index) => items.CopyTo(array, index);
-        public bool IsReadOnly => false;
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
-        object IList.this[int index] { get => items[index]; set => items[index] = (T)value; }
-        int IList.Add(object value) { items.Add((T)value); return items.Count - 1; }
-        bool IList.Contains(object value) => items.Contains((T)value);
-        int IList.IndexOf(object value) => items.IndexOf((T)value);
-        void IList.Insert(int index, object value) => items.Insert(index, (T)value);
-        void IList.Remove(object value) => items.Remove((T)value);
-        bool IList.IsFixedSize => false;
-        bool ICollection.IsSynchronized => false;
-        object ICollection.SyncRoot => this;
-        void ICollection.CopyTo(Array array, int index) => ((ICollection)items).CopyTo(array, index);
     }
 
     public class NetworkBehaviour : MonoBehaviour

@@ -127,7 +127,6 @@ namespace Photon.Pun
         public static Player LocalPlayer { get; } = new Player { IsLocal = true, ActorNumber = -1 };
         public static Room CurrentRoom { get; private set; }
         public static bool IsConnected { get; private set; }
-        public static bool InLobby { get; private set; }
 
         public static string NickName
         {
@@ -229,7 +228,6 @@ namespace Photon.Pun
                         Each(t => t.OnConnectedToMaster());
                         break;
                     case "rooms":
-                        InLobby = true;
                         var list = ev["rooms"].AsArray().Select(r => new RoomInfo
                         {
                             Name = (string)r["name"], PlayerCount = (int)r["count"], MaxPlayers = (int)r["max"], RemovedFromList = (bool)r["removed"],
@@ -237,7 +235,6 @@ namespace Photon.Pun
                         Each(t => t.OnRoomListUpdate(list));
                         break;
                     case "joined":
-                        InLobby = false;
                         CurrentRoom = new Room { Name = (string)ev["room"], MaxPlayers = (int)ev["max"], masterClientId = (int)ev["master"] };
                         LocalPlayer.CustomProperties.Clear();
                         foreach (JsonNode p in ev["players"].AsArray()) { Player player = ReadPlayer(p); CurrentRoom.players[player.ActorNumber] = player; }
@@ -279,7 +276,7 @@ namespace Photon.Pun
                         socket.Close();
                         socket = null;
                         writer = null;
-                        IsConnected = InLobby = false;
+                        IsConnected = false;
                         CurrentRoom = null;
                         DisconnectCause cause = Enum.Parse<DisconnectCause>((string)ev["cause"]);
                         Each(t => t.OnDisconnected(cause));

@@ -22,8 +22,6 @@ namespace UnityEngine
         /// <summary>Builds the objects of the scene named, as a scene file would; set by the host.</summary>
         public static Action<string> sceneBuilder;
 
-        public static IEnumerable<GameObject> SceneObjects => objects.ToList();
-
         public static IEnumerable<T> Components<T>() =>
             objects.Where(o => o.activeInHierarchy).SelectMany(o => o.components).OfType<T>().ToList();
 
@@ -33,7 +31,6 @@ namespace UnityEngine
             SynchronizationContext.SetSynchronizationContext(context);
             Time.deltaTime = deltaTime;
             Time.time += deltaTime;
-            Time.frameCount++;
             context.RunPending();
 
             List<MonoBehaviour> behaviours = Components<MonoBehaviour>().ToList();

@@ -10,7 +10,6 @@ namespace UnityEngine
         public int index;
         public string kind;
         public string text;
-        public Rect rect;
     }
 
     public class GUIStyleState
@@ -58,7 +57,7 @@ namespace UnityEngine
         static object Record(string kind, Rect rect, string text)
         {
             int index = building.Count;
-            building.Add(new GUIElement { index = index, kind = kind, text = text ?? "", rect = rect });
+            building.Add(new GUIElement { index = index, kind = kind, text = text ?? "" });
             return current.TryGetValue(index, out object answer) ? answer : null;
         }
 

@@ -31,7 +31,6 @@ namespace UnityEngine
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Mathf.Clamp01(t);
         public static Vector3 Scale(Vector3 a, Vector3 b) => new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
         internal static Vector3 Unscale(Vector3 a, Vector3 b) => new Vector3(a.x / b.x, a.y / b.y, a.z / b.z);
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
     }
 
     public struct Color
@@ -43,7 +42,6 @@ namespace UnityEngine
         public static Color green => new Color(0, 1, 0);
         public static Color yellow => new Color(1, 0.92f, 0.016f);
         public static Color clear => new Color(0, 0, 0, 0);
-        public override string ToString() => $"RGBA({r:0.000}, {g:0.000}, {b:0.000}, {a:0.000})";
     }
 
     public struct Rect
@@ -88,10 +86,9 @@ namespace UnityEngine
     {
         public static float deltaTime { get; internal set; }
         public static float time { get; internal set; }
-        public static int frameCount { get; internal set; }
     }
 
-    public enum KeyCode { None, Space, Return, Escape, F5, F8 }
+    public enum KeyCode { None, Space, F5, F8 }
 
     /// <summary>Keys are handed in by the host, each for one frame.</summary>
     public static class Input
@@ -166,7 +163,6 @@ namespace UnityEngine
         readonly int width;
         public Texture2D(int width, int height) { this.width = width; pixels = new Color[width * height]; }
         public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = color;
-        public Color GetPixel(int x, int y) => pixels[y * width + x];
         public void Apply() { }
     }
 
@@ -258,7 +254,6 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = clip != null;
         public void Pause() => isPlaying = false;
-        public void Stop() => isPlaying = false;
     }
 }
 
@@ -274,8 +269,5 @@ namespace UnityEngine.SceneManagement
 namespace UnityEngine.UI
 {
     /// <summary>Only here so that the namespace exists; the scripts draw with GUI.</summary>
-    public sealed class Text : Component
-    {
-        public string text = "";
-    }
+    public sealed class Text : Component { }
 }
