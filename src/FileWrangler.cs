@@ -99,9 +99,17 @@ public class FileWrangler : MonoBehaviour
             {
                 string filePath = info.FullName;
 
-                StreamReader reader = new StreamReader(filePath);
-                string meta = info.Name+"_"+ reader.ReadLine().Replace("\n", "").Replace("\r", "");
-                reader.Close();
+                string firstLine;
+                using (StreamReader reader = new StreamReader(filePath))
+                {
+                    firstLine = reader.ReadLine();
+                }
+                // A file with no line yet is still being written: it is read on a later frame.
+                if (firstLine == null)
+                {
+                    continue;
+                }
+                string meta = info.Name+"_"+ firstLine.Replace("\n", "").Replace("\r", "");
 
                 info.Delete();
                 if (MagicPlayerHolder.localMagicPlayer != null)
@@ -173,12 +181,12 @@ public class FileWrangler : MonoBehaviour
                 if (!File.Exists(path))
                 {
                     StreamWriter _writer = new StreamWriter(path, false, System.Text.Encoding.UTF8);
-                    _writer.WriteLine(contents); 
+                    _writer.Write(contents); 
                     _writer.Close();
                 }                
                 StreamReader reader = new StreamReader(path, System.Text.Encoding.UTF8);
                 contents = reader.ReadToEnd();
-                if (contents.Length > 0)
+                if (contents.Length > 0 && !contents.EndsWith("\n"))
                 {
                     contents += "\n";
                 }

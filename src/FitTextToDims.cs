@@ -59,7 +59,7 @@ public class FitTextToDims : MonoBehaviour
         output.Add(startingListTemp);
 
 
-        for (int lineCountTweak = 0; lineCountTweak < _maxLines; lineCountTweak++)
+        for (int lineCountTweak = 0; lineCountTweak < _maxLines - 1; lineCountTweak++)
         {
             List<List<string>> old = new List<List<string>>();
             foreach (List<string> list in output)

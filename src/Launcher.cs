@@ -221,7 +221,12 @@ public class Launcher : MonoBehaviourPunCallbacks {
   }
 
   public override void OnJoinRandomFailed(short returnCode, string message) {
-    AddLogMessage("PUN Basics Tutorial/Launcher:OnJoinRandomFailed() was called by PUN. No random room available, so we create one.\nCalling: PhotonNetwork.CreateRoom");
+    AddLogMessage("PUN Basics Tutorial/Launcher:OnJoinRandomFailed() was called by PUN. No random room available.");
+    isJoiningRoom = false;
+  }
+
+  public override void OnJoinRoomFailed(short returnCode, string message) {
+    isJoiningRoom = false;
   }
 
   public void JoinRandomRoom() {
@@ -276,7 +281,7 @@ public class Launcher : MonoBehaviourPunCallbacks {
     if (targetPlayer != PhotonNetwork.LocalPlayer) {
       // Check for any ring events
       foreach(string key in changedProps.Keys) {
-        if (!key.StartsWith("ringEvent_")) {
+        if (!key.StartsWith("ringEvent_") || !AllPlayersApproved()) {
           continue;
         }
         string value = (string) changedProps[key];

@@ -117,6 +117,7 @@ public class StateTracker : AGABehaviour
 		endingClip.name = "";
 		endingClip.clip = null;
 		
+		Directory.CreateDirectory("music");
 		DirectoryInfo dir = new DirectoryInfo("music");
 		
 		MusicBundleListing rootListing = GetMusicBundle("root folder");
@@ -475,6 +476,11 @@ public class StateTracker : AGABehaviour
 					
 					debugText += "least used clips: " + candidateClips.Count + "\n";
 					Debug.Log(debugText);
+					
+					if (candidateClips.Count == 0)
+					{
+						return null;
+					}
 					
 					// A random pick among the least used candidates; it is saved on the state, so
 					// the boss keeps the same track.

@@ -123,9 +123,8 @@ public class WebCommunicator : MonoBehaviour
             formText = w.text;
 
             ProcessFormText(formText);
-
-            w.Dispose();
         }
+        w.Dispose();
 
         // Cleared on both paths so that polling can resume.
         requestInProgress = false;

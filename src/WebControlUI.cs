@@ -200,14 +200,13 @@ public class WebControlUI : MonoBehaviour
             }
         }  
 
-        if(writeVal > -100)
+        if(writeVal > -100 && minRange > -100)
         {
 
             int start = minRange;
             int end = minRange;
 
-            // Without a valid end, a single address is written. If start was missing, start stays
-            // -100.
+            // Without a valid end, a single address is written. Without a valid start, nothing is.
             if(maxRange >= 0)
             {
                 start = Mathf.Min(minRange, maxRange);

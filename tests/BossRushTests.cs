@@ -29,9 +29,14 @@ public class BossRushTests : SceneTest
     {
         Start();
         GlobalTimeHolder times = Object.FindObjectOfType<GlobalTimeHolder>();
-        Progress("1/2/3/1/0/150");
+        Progress("!!1/128/0/1/0", "1/2/3/1/0/150");
         Assert.Equal("00:02.50", Row("Boss 1-2-3").timeMesh.text);
         Assert.False(Row("Boss 0-0-2").gameObject.activeInHierarchy);
+        // No music folder: loading ends, no track plays, and F5 still hides the path.
+        Assert.False(tracker.isLoadingMusic);
+        Input.PressKey(KeyCode.F5);
+        Frames();
+        Assert.True(tracker.hidePath);
 
         Progress("1/2/3/0/1/600", "1/4/1/0/1/900", "2/0/1/1/0/60");
         Progress("1/2/3/0/1/600", "1/4/1/0/1/900", "2/0/1/0/1/1200");

@@ -49,6 +49,10 @@ public class CommunicatorTests : SceneTest
     {
         Scenes.Build("TwitchScene");
         Frames(2);
+        // A file still empty is left for a later frame.
+        File.WriteAllText(Path.Combine(sendFolder, "ring.txt"), "");
+        FileWrangler.instance.gameObject.SendMessage("ReadFromEmulator", SendMessageOptions.RequireReceiver);
+        Assert.Single(Directory.GetFiles(sendFolder));
         Send("ring.txt", "P\nsecond line");
         Frames(2);
 
@@ -58,6 +62,6 @@ public class CommunicatorTests : SceneTest
 
         FileWrangler.instance.WriteToTwitchFolder("viewer_notes", "first", true);
         FileWrangler.instance.WriteToTwitchFolder("viewer_notes", "second", true);
-        Assert.EndsWith("first\n\nsecond\n", File.ReadAllText(magicBox + "\\.twitch/viewer_notes.txt"));
+        Assert.Equal("first\nsecond\n", File.ReadAllText(magicBox + "\\.twitch/viewer_notes.txt"));
     }
 }

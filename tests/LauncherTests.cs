@@ -54,6 +54,9 @@ public class LauncherTests : SceneTest
         int bobActor = (int)bob.WaitFor("master")["actor"];
         bob.Say(new JsonObject { ["op"] = "join", ["room"] = PhotonNetwork.CurrentRoom.Name }.ToJsonString());
         FramesUntil(() => Shows("bob wants to join you"));
+        // Not yet allowed: bob's event is not written.
+        bob.Say("{\"op\":\"props\",\"actor\":" + bobActor + ",\"props\":{\"ringEvent_3\":\"jump.txt_4\"}}");
+        bob.WaitFor("props");
         Click("Allow");
         FramesUntil(() => Shows("Playing against bob"));
         bob.Say("{\"op\":\"props\",\"actor\":" + bobActor + ",\"props\":{\"ringEvent_7\":\"ring.txt_5\"}}");
@@ -71,6 +74,26 @@ public class LauncherTests : SceneTest
         Click("Leave match");
         FramesUntil(() => Shows("Create match"));
         Assert.False(Launcher.instance.isInRoom);
+        relay.Stop();
+        PhotonNetwork.Disconnect();
+        Frames();
+    }
+
+    [Fact]
+    public void FailedJoinsBringBackTheRoomList()
+    {
+        var relay = new RelayServer();
+        PhotonNetwork.ServerAddress = "127.0.0.1:" + relay.Start(0);
+        PlayerPrefs.SetString("playerName", "alice");
+        Scenes.Build("PhotonLauncher");
+        Frames(2);
+        Click("Connect");
+        FramesUntil(() => Shows("Create match"));
+
+        Launcher.instance.JoinRandomRoom();
+        FramesUntil(() => !Launcher.instance.isJoiningRoom && Shows("Create match"));
+        Launcher.instance.gameObject.SendMessage("JoinRoomByName", "gone");
+        FramesUntil(() => !Launcher.instance.isJoiningRoom && Shows("Create match"));
         relay.Stop();
         PhotonNetwork.Disconnect();
         Frames();

@@ -33,7 +33,7 @@ public class WebTests : SceneTest
 
         web.ProcessFormText("WRITE:FF/1000/1003");
         Assert.DoesNotContain("0V!", Received());
-        web.ProcessFormText("TOGGLERAMEDIT|USER:bob<br>WRITE:FF/1003/1000<br>RESET<br>KILL<br>REWINDSTART<br>GAMESWAP:2<br>ISOLATEGAME:1<br>GAMESWAP:x");
+        web.ProcessFormText("TOGGLERAMEDIT|USER:bob<br>WRITE:FF/1003/1000<br>WRITE:FF<br>WRITE:FF/zz/1003<br>RESET<br>KILL<br>REWINDSTART<br>GAMESWAP:2<br>ISOLATEGAME:1<br>GAMESWAP:x");
         Assert.Equal(new[] { "0V!", "1B!", "1F!", "1M!", "2B!", "2F!", "2N!", "3B!", "@4096t4y255r!" }, Received().OrderBy(r => r, System.StringComparer.Ordinal));
 
         web.ProcessFormText("STARTTIMER");
