@@ -31,16 +31,23 @@ public class LauncherTests : SceneTest
         }
     }
 
-    [Fact]
-    public void OpponentRingEventsBecomeRecvFilesAndLocalEventsAreSentOnlyWhenTheRoomIsFull()
+    /// <summary>Opens the VS screen as alice and clicks Connect, against the relay given. Returns its port.</summary>
+    int ConnectAsAlice(RelayServer relay)
     {
-        var relay = new RelayServer();
         int port = relay.Start(0);
         PhotonNetwork.ServerAddress = "127.0.0.1:" + port;
         PlayerPrefs.SetString("playerName", "alice");
         Scenes.Build("PhotonLauncher");
         Frames(2);
         Click("Connect");
+        return port;
+    }
+
+    [Fact]
+    public void OpponentRingEventsBecomeRecvFilesAndLocalEventsAreSentOnlyWhenTheRoomIsFull()
+    {
+        var relay = new RelayServer();
+        int port = ConnectAsAlice(relay);
         FramesUntil(() => Shows("Create match"));
         Click("Create match");
         FramesUntil(() => Shows("Awaiting an opponent"));
@@ -83,11 +90,7 @@ public class LauncherTests : SceneTest
     public void FailedJoinsBringBackTheRoomList()
     {
         var relay = new RelayServer();
-        PhotonNetwork.ServerAddress = "127.0.0.1:" + relay.Start(0);
-        PlayerPrefs.SetString("playerName", "alice");
-        Scenes.Build("PhotonLauncher");
-        Frames(2);
-        Click("Connect");
+        ConnectAsAlice(relay);
         FramesUntil(() => Shows("Create match"));
 
         Launcher.instance.JoinRandomRoom();
@@ -103,11 +106,7 @@ public class LauncherTests : SceneTest
     public void FullServerDisconnectsWithItsCauseShownAndConnectIsOfferedAgain()
     {
         var relay = new RelayServer(maxClients: 0);
-        PhotonNetwork.ServerAddress = "127.0.0.1:" + relay.Start(0);
-        PlayerPrefs.SetString("playerName", "alice");
-        Scenes.Build("PhotonLauncher");
-        Frames(2);
-        Click("Connect");
+        ConnectAsAlice(relay);
         FramesUntil(() => Shows("Connection failed: Too many other players on the cloud service"));
         Assert.True(Shows("Connect"));
         relay.Stop();
