@@ -44,7 +44,7 @@ public class BossState
             return "";
         }
         int frames = ComparisonToSplit();
-        float seconds = frames / (float)60;
+        float seconds = frames / 60f;
         string sign = frames >= 0 ? "+" : "-";
         if (Mathf.Abs(seconds) < AppConstants.MAX_SECONDS_BEHIND_ACT_TO_HIDE)
         {

@@ -30,7 +30,7 @@ public class GameStateHolder : AGABehaviour
 		{
 			// Frames are converted at a fixed 60 per second; 150 frames is 2.5 s, shown as
 			// 00:02.50.
-			float timeInSeconds = bossState.elapsedFrames / (float)60;
+			float timeInSeconds = bossState.elapsedFrames / 60f;
 			// Hundredths of a second, floored: 2.5 s gives 50, 0.999 s gives 99.
 			int decimal_int = Mathf.FloorToInt(Mathf.Repeat(timeInSeconds, 1) * 100);
 			

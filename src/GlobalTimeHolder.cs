@@ -38,7 +38,7 @@ public class GlobalTimeHolder : MonoBehaviour
 		}
 		else
 		{
-			float timeInSeconds = frames / (float)60;
+			float timeInSeconds = frames / 60f;
 			int decimal_int = Mathf.FloorToInt(Mathf.Repeat(timeInSeconds, 1) * 100);
 			
 			mesh.text = prefix + MathExtra.TimeInHoursMinutesAndSeconds(Mathf.Floor(timeInSeconds)) + "." + decimal_int.ToString().PadLeft(2, '0');

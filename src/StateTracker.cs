@@ -1071,7 +1071,7 @@ public class StateTracker : AGABehaviour
 		}
 		
 		int frames = GetFramesBehind();
-		float seconds = frames / (float)60;
+		float seconds = frames / 60f;
 		
 		// Gaps under the hide limit show as ±0.0; gaps under the tenth limit show one decimal;
 		// larger ones show whole seconds, then minutes and seconds.
