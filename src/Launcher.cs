@@ -468,7 +468,7 @@ public class Launcher : MonoBehaviourPunCallbacks {
 
       int startIndex = rowsPerPage * pageListIndex;
 
-      int maxPages = Mathf.CeilToInt(((float) orderedRoomNames.Count) / ((float) rowsPerPage));
+      int maxPages = Mathf.CeilToInt((float) orderedRoomNames.Count / rowsPerPage);
 
       for (int i = startIndex; i < orderedRoomNames.Count && i < startIndex + rowsPerPage; i++) {
         string name = orderedRoomNames[i];

@@ -14,7 +14,7 @@ public class ScaleHolder : AGABehaviour
     {
 		// The scale follows the aspect ratio, so a 1920x1080 screen gives about 1.78 on every
 		// axis.
-		float scale = (float)Screen.width / (float)Screen.height;
+		float scale = (float)Screen.width / Screen.height;
 		GetTransform().localScale = Vector3.one * scale;
     }
 }

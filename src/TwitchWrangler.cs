@@ -678,7 +678,7 @@ public class TwitchWrangler : MonoBehaviour
                 // The slider runs from 0 to 1, is shaped by the curve, then mapped between min and
                 // max and rounded. For example, min 1, max 10, a linear curve and 0.5 give 5.5,
                 // which rounds to 6.
-                hackListing.currentDifficulty = (int)Mathf.RoundToInt(Mathf.Lerp(hackListing.difficultyMin, hackListing.difficultyMax, hackListing.difficultyCurve.Evaluate(value)));
+                hackListing.currentDifficulty = Mathf.RoundToInt(Mathf.Lerp(hackListing.difficultyMin, hackListing.difficultyMax, hackListing.difficultyCurve.Evaluate(value)));
                 // The slider position is saved only when the rounded difficulty changes, not on
                 // every small drag.
                 if (beforeDifficulty != hackListing.currentDifficulty)
