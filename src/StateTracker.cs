@@ -626,8 +626,6 @@ public class StateTracker : AGABehaviour
 		}
 		else
 		{
-			GUIStyle style = new GUIStyle();
-			
 			float oldVolume = musicVolume;
 			musicVolume = GUI.HorizontalSlider(new Rect(5, 5, Screen.width - 200 - 10, 20), musicVolume, 0, 1);
 			int percent = Mathf.RoundToInt(musicVolume * 100);

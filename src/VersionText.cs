@@ -8,8 +8,7 @@ public class VersionText : MonoBehaviour
     // Start is called before the first frame update
     void Start()
     {
-        string versionString = "Version " + Versioning.GetVersionNumber();
-        text.text = versionString;
+        text.text = "Version " + Versioning.GetVersionNumber();
     }
 
     // Update is called once per frame
@@ -23,8 +22,6 @@ public class Versioning
 {
     public static string GetVersionNumber()
     {
-        Assembly assembly = Assembly.GetExecutingAssembly();
-        string runTimeVersion = assembly.GetName().Version.ToString();
-        return runTimeVersion;
+        return Assembly.GetExecutingAssembly().GetName().Version.ToString();
     }
 }
