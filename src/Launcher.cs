@@ -67,11 +67,11 @@ public class Launcher : MonoBehaviourPunCallbacks {
   }
 
   List<string> GetNetworkInterfaces() {
-    NetworkInterface[] fastNIC = NetworkInterface.GetAllNetworkInterfaces();
+    NetworkInterface[] adapters = NetworkInterface.GetAllNetworkInterfaces();
 
     List<string> allInterfaces = new List<string>();
 
-    foreach (NetworkInterface adapter in fastNIC) {
+    foreach (NetworkInterface adapter in adapters) {
       PhysicalAddress address = adapter.GetPhysicalAddress();
       byte[] bytes = address.GetAddressBytes();
       string mac = "";

@@ -121,9 +121,9 @@ public class StateTracker : AGABehaviour
 		DirectoryInfo dir = new DirectoryInfo("music");
 		
 		MusicBundleListing rootListing = GetMusicBundle("root folder");
-		FileInfo[] rFiles = dir.GetFiles("*.mp3");
+		FileInfo[] rootFiles = dir.GetFiles("*.mp3");
 		
-		foreach(FileInfo file in rFiles)
+		foreach(FileInfo file in rootFiles)
 		{
 			AudioClipListing listing = new AudioClipListing();
 			listing.name = file.Name;
@@ -522,7 +522,7 @@ public class StateTracker : AGABehaviour
 	
 	public List<AudioClipListing> GetLeastUsedAudioClips(List<AudioClipListing> sourceList)
 	{
-		List<AudioClipListing> indexedClips = new List<AudioClipListing>();
+		List<AudioClipListing> leastUsedClips = new List<AudioClipListing>();
 		// 10000 is only a starting ceiling, so the first clip always resets the list; ties are all
 		// kept.
 		int shortestCount = 10000;
@@ -541,18 +541,18 @@ public class StateTracker : AGABehaviour
 			if (thisCount < shortestCount)
 			{
 				shortestCount = thisCount;
-				indexedClips.Clear();
+				leastUsedClips.Clear();
 			}
 			
 			if (thisCount == shortestCount)
 			{
-				indexedClips.Add(possibleClip);
+				leastUsedClips.Add(possibleClip);
 			}
 		}
 		
-		Debug.Log("GetLeastUsedAudioClips: " + indexedClips.Count + " at count " + shortestCount);
+		Debug.Log("GetLeastUsedAudioClips: " + leastUsedClips.Count + " at count " + shortestCount);
 		
-		return indexedClips;
+		return leastUsedClips;
 	}
 	
 	private void UpdateMusic()

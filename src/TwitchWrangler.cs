@@ -257,12 +257,12 @@ public class TwitchWrangler : MonoBehaviour
         }
 
         // Half of the range-write examples show "RANDOM" instead of a byte value.
-        bool shouldConvey = UnityEngine.Random.value < 0.5f;
+        bool shouldWriteRandom = UnityEngine.Random.value < 0.5f;
         int randomValue = UnityEngine.Random.Range(0, 256);
 
         string startHex = startLocation.ToString("X4");
         string endHex = endLocation.ToString("X4");
-        string randomValueHex = shouldConvey ? "RANDOM" : randomValue.ToString("X2");
+        string randomValueHex = shouldWriteRandom ? "RANDOM" : randomValue.ToString("X2");
 
         string holdString = UnityEngine.Random.value < 0.3f ? " and hold" : "";
         // About 20% of the examples are "get" requests. The rest are split evenly between single
@@ -941,7 +941,7 @@ public class TwitchWrangler : MonoBehaviour
 
                 // "hold" anywhere in the message, in any case, turns on holding for both the
                 // single write and the range write.
-                bool shouldConvey = messageText.ToLower().Contains("hold");
+                bool shouldHold = messageText.ToLower().Contains("hold");
 
 
                 // if we couldn't parse the value before the "to", let's try   parsing after
@@ -983,8 +983,8 @@ public class TwitchWrangler : MonoBehaviour
                 {
                     if (indexString2 == null)
                     {
-                        WriteToGameRAM(valueString.intValue, indexString.intValue, 1, shouldConvey);
-                        listingsThatResponded.Add("wrote value " + valueString.sourceString.ToUpper() + " to " + indexString.sourceString.ToUpper() + " in RAM" + (shouldConvey ? (" and held it for " + audienceHoldDuration + " secs") : ""));
+                        WriteToGameRAM(valueString.intValue, indexString.intValue, 1, shouldHold);
+                        listingsThatResponded.Add("wrote value " + valueString.sourceString.ToUpper() + " to " + indexString.sourceString.ToUpper() + " in RAM" + (shouldHold ? (" and held it for " + audienceHoldDuration + " secs") : ""));
                     }
                     else
                     {
@@ -998,9 +998,9 @@ public class TwitchWrangler : MonoBehaviour
                         int count = secondStringNumberPair.intValue - firstStringNumberPair.intValue + 1;
 
 
-                        WriteToGameRAM(valueString.intValue, firstStringNumberPair.intValue, count, shouldConvey);
+                        WriteToGameRAM(valueString.intValue, firstStringNumberPair.intValue, count, shouldHold);
 
-                        listingsThatResponded.Add("wrote " + valueString.sourceString.ToUpper() + " in all locations from " + firstStringNumberPair.sourceString.ToUpper() + " to " + secondStringNumberPair.sourceString.ToUpper() + ((shouldConvey ? (" and held them for " + audienceHoldDuration + " secs") : "")));
+                        listingsThatResponded.Add("wrote " + valueString.sourceString.ToUpper() + " in all locations from " + firstStringNumberPair.sourceString.ToUpper() + " to " + secondStringNumberPair.sourceString.ToUpper() + ((shouldHold ? (" and held them for " + audienceHoldDuration + " secs") : "")));
                     }
 
 
@@ -1073,17 +1073,17 @@ public class TwitchWrangler : MonoBehaviour
         }
         else if (listingsThatResponded.Count > 1)
         {
-            string testString = "";
+            string responseText = "";
             for (int i = 0; i < listingsThatResponded.Count - 1; i++)
             {
                 if (i > 0)
                 {
-                    testString += ", ";
+                    responseText += ", ";
                 }
-                testString += listingsThatResponded[i];
+                responseText += listingsThatResponded[i];
             }
-            testString += " and " + listingsThatResponded[listingsThatResponded.Count - 1];
-            AddToOutputLog(senderId + " " + testString, true, true);
+            responseText += " and " + listingsThatResponded[listingsThatResponded.Count - 1];
+            AddToOutputLog(senderId + " " + responseText, true, true);
             exampleBotTimer = 0;
         }
         else
@@ -1097,7 +1097,7 @@ public class TwitchWrangler : MonoBehaviour
     {
         // The trimmed text goes to the log, but the untrimmed text is queued for chat. Each call
         // restarts the typewriter and the idle timer.
-        string testString = eventText.Trim();
+        string logText = eventText.Trim();
 
         if (sendToTwitchChat)
         {
@@ -1105,14 +1105,14 @@ public class TwitchWrangler : MonoBehaviour
         }
         if (withTime)
         {
-            testString = DateTime.Now.ToString("HH:mm:ss") + " - " + testString;
+            logText = DateTime.Now.ToString("HH:mm:ss") + " - " + logText;
         }
         eventCounter++;
-        outputTextHistory.Add("(" + eventCounter + ") " + testString);
-        mostRecentOutput = testString;
+        outputTextHistory.Add("(" + eventCounter + ") " + logText);
+        mostRecentOutput = logText;
         typingOutMostRecentOutput = "";
 
-        FileWrangler.instance.WriteToTwitchFolder("output", testString);
+        FileWrangler.instance.WriteToTwitchFolder("output", logText);
         messageRefreshTimer = 0;
     }
 
